@@ -26,10 +26,7 @@ namespace SharpShell.Attributes
     {
         public COMServerAssociationAttribute(AssociationType associationType)
         {
-            AssociationType = associationType;
         }
-
-        public AssociationType AssociationType { get; }
     }
 }
 
