@@ -263,13 +263,13 @@ namespace PEEExtention.Helper
                 }
                 string commandLineArgs = "cnmenu=" + appArguments;//cnmenu
                 Logger.Instance.Log("commandLineArgs: " + commandLineArgs);
-                Process myProcess = Process.Start(new ProcessStartInfo
+                using (Process myProcess = Process.Start(new ProcessStartInfo
                 {
                     FileName = appPath,
                     Arguments = commandLineArgs,
                     UseShellExecute = false,
                     CreateNoWindow = true
-                });
+                }))
                 if (myProcess != null)
                 {
                     Logger.Instance.Log($"Launched process with ID: {myProcess.Id}");
@@ -415,7 +415,9 @@ namespace PEEExtention.Helper
         {
             get
             {
-                string probeKey = Application.UserAppDataRegistry.Name;
+                string probeKey;
+                using (Microsoft.Win32.RegistryKey key = Application.UserAppDataRegistry)
+                    probeKey = key.Name;
                 return probeKey.Substring(0, probeKey.LastIndexOf(@"\"));
             }
         }
@@ -424,7 +426,9 @@ namespace PEEExtention.Helper
         {
             get
             {
-                string probeKey = Application.UserAppDataRegistry.Name;
+                string probeKey;
+                using (Microsoft.Win32.RegistryKey key = Application.UserAppDataRegistry)
+                    probeKey = key.Name;
                 string vir = probeKey.Substring(0, probeKey.LastIndexOf(@"\"));
                 // Also drops the leading hive name, leaving a path relative to HKEY_CURRENT_USER,
                 // which OpenSubKey and CreateSubKey take.
@@ -451,8 +455,9 @@ namespace PEEExtention.Helper
         /// </summary>
         public static void SetUserAppDataRegistryValue(string name, object value, Microsoft.Win32.RegistryValueKind kind)
         {
-            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(VersionIndependentRegKeyNoHive) == null)
-                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(VersionIndependentRegKeyNoHive);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(VersionIndependentRegKeyNoHive))
+                if (key == null)
+                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(VersionIndependentRegKeyNoHive)?.Dispose();
             Microsoft.Win32.Registry.SetValue(VersionIndependentRegKey, name, value, kind);
         }
     }
