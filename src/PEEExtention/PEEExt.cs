@@ -58,7 +58,7 @@ namespace PEEExtention
                 // A missing key or value yields eNone, which counts as not busy. A stored number
                 // converts to the enum by value, so 1 gives eBusy. A value of another type throws
                 // here, and the catch hides the menu.
-                appState = (Helper.eAppState)Helper.RegistryHelper.GetUserAppDataRootRegistryValue("isbusy", Helper.eAppState.eNone);
+                appState = (Helper.eAppState)Helper.RegistryHelper.GetUserAppDataRootRegistryValue(Helper.RegistryHelper.PEE_ISBUSY_STR, Helper.eAppState.eNone);
                 Logger.Instance.Log($"SelectedItemPaths={SelectedItemPaths.Count()},AppState={appState.ToString()}");
 
                 //No support of network drive scan
@@ -156,7 +156,7 @@ namespace PEEExtention
             ToolStripMenuItem item = new ToolStripMenuItem
             {
                 // Set the text.
-                Text = "Edit With Photos Exif Editor",
+                Text = IniFileGenerator.strFileContext,
                 // Set the image.
                 Image = Resources.Exif1,
                 Enabled = (!IsAppBusy())

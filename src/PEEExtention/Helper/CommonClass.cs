@@ -231,7 +231,7 @@ namespace PEEExtention.Helper
             string str = string.Empty;
             try
             {
-                if (typeKey == "Edit With Photos Exif Editor")
+                if (typeKey == IniFileGenerator.strFileContext)
                 {
                     str = IniFileGenerator.CommandType.EditWithPhotosExifEditor.ToString();
                 }
@@ -438,7 +438,7 @@ namespace PEEExtention.Helper
 
         public static object GetUserAppDataRootRegistryValue(string name, object defaultValue)
         {
-            Logger.Instance.Log(@"VersionIndependentRootRegKey=>HKEY_CURRENT_USER\Software\Drarotec\PhotosExifEditor");
+            Logger.Instance.Log("VersionIndependentRootRegKey=>" + VersionIndependentRootRegKey);
             Logger.Instance.Log("name=>" + name);
             Logger.Instance.Log($"defaultValue=>{defaultValue}");
 
