@@ -40,7 +40,7 @@ namespace PEEExtention
         /// </summary>
         Helper.eAppState appState = Helper.eAppState.eIdle;
         /// <summary>
-        /// Replaced at the start of each CreateMenu. IsAppBusy and CreatePDFMenu act on whichever
+        /// Replaced at the start of each CreateMenu. IsAppBusy and CreateEditMenu act on whichever
         /// strip is current.
         /// </summary>
         ContextMenuStrip menu = new ContextMenuStrip();
@@ -130,7 +130,7 @@ namespace PEEExtention
                     if (!string.IsNullOrEmpty(fileExtension) && Helper.PathHelper.IsExtentionSupported(fileExtension))
                     {
                         Logger.Instance.Log("any File");
-                        return CreatePDFMenu();
+                        return CreateEditMenu();
                     }
                 }
                 else
@@ -150,7 +150,7 @@ namespace PEEExtention
         /// The caption is also the command key: GenerateDo removes its spaces and looks it up in
         /// CommandMap. Changing the text without the map makes the click do nothing.
         /// </summary>
-        private ContextMenuStrip CreatePDFMenu()
+        private ContextMenuStrip CreateEditMenu()
         {
             //  Create a new item.
             ToolStripMenuItem item = new ToolStripMenuItem
@@ -188,15 +188,15 @@ namespace PEEExtention
                 }
 
                 //  Convert the item text to a command.
-                string Command = item.Text;
+                string caption = item.Text;
                 // The caption, minus its spaces, matches the EditWithPhotosExifEditor key and maps
                 // to value 0. An unmatched caption gives None, and the click returns with nothing
                 // done.
-                IniFileGenerator.CommandType command = Helper.PathHelper.GetCommandId(Command);
+                IniFileGenerator.CommandType command = Helper.PathHelper.GetCommandId(caption);
                 // Determine if the command is valid based on the item text
                 if (command == IniFileGenerator.CommandType.None)
                     return;
-                Logger.Instance.Log("Command==" + Command);
+                Logger.Instance.Log("Command==" + caption);
                 if (SelectedItemPaths == null || !SelectedItemPaths.Any())
                 {
                     Logger.Instance.Log("GenerateDo::SelectedItemPaths is null or empty.");
