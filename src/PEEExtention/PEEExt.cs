@@ -59,7 +59,7 @@ namespace PEEExtention
                 // converts to the enum by value, so 1 gives eBusy. A value of another type throws
                 // here, and the catch hides the menu.
                 appState = (Helper.eAppState)Helper.RegistryHelper.GetUserAppDataRootRegistryValue(Helper.RegistryHelper.PEE_ISBUSY_STR, Helper.eAppState.eNone);
-                Logger.Instance.Log($"SelectedItemPaths={SelectedItemPaths.Count()},AppState={appState.ToString()}");
+                Logger.Instance.Log($"SelectedItemPaths={SelectedItemPaths.Count()},AppState={appState}");
 
                 //No support of network drive scan
                 if (SelectedItemPaths.Count() > 0 && !Helper.PathHelper.IsNetworkDrive(SelectedItemPaths))

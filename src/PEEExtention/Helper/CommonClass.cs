@@ -174,8 +174,7 @@ namespace PEEExtention.Helper
         {
             try
             {
-                string[] strArray = SupportedExtention.Split(',');
-                foreach (string type in strArray)
+                foreach (string type in SupportedExtention.Split(','))
                 {
                     if (type.ToLower() == Extention.ToLower())
                     {
@@ -255,8 +254,7 @@ namespace PEEExtention.Helper
         {
             try
             {
-                IniFileGenerator ObjIni = new IniFileGenerator();
-                string appPath = ObjIni.GetAppPath();
+                string appPath = new IniFileGenerator().GetAppPath();
                 if (!File.Exists(appPath))
                 {
                     return false;
@@ -296,8 +294,7 @@ namespace PEEExtention.Helper
         {
             try
             {
-                DriveInfo[] drives = DriveInfo.GetDrives();
-                return drives.Any(d => d.IsReady && string.Equals(d.Name.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase));
+                return DriveInfo.GetDrives().Any(d => d.IsReady && string.Equals(d.Name.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception ex)
             {
@@ -314,8 +311,7 @@ namespace PEEExtention.Helper
         {
             try
             {
-                DriveInfo[] drives = DriveInfo.GetDrives();
-                var matchedDrive = drives.FirstOrDefault(d => d.IsReady && string.Equals(d.Name.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase));
+                var matchedDrive = DriveInfo.GetDrives().FirstOrDefault(d => d.IsReady && string.Equals(d.Name.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase));
 
                 if (matchedDrive != null)
                 {
@@ -445,8 +441,7 @@ namespace PEEExtention.Helper
             // Registry.GetValue returns null when the key itself is missing and defaultValue when
             // only the value is missing. The ?? covers the first case, so absence gives
             // defaultValue either way.
-            object value = Microsoft.Win32.Registry.GetValue(VersionIndependentRootRegKey, name, defaultValue) ?? defaultValue;
-            return value;
+            return Microsoft.Win32.Registry.GetValue(VersionIndependentRootRegKey, name, defaultValue) ?? defaultValue;
         }
 
         /// <summary>
